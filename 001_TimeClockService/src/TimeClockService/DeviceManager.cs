@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using TimeClockService.Data;
+using zkemkeeper;
+using System.IO;
+using NLog;
+using NLog.Targets;
+using TimeClockService.Exceptions;
+
+namespace TimeClockService
+{
+	/// <summary>
+	/// The class manages the device.
+	/// </summary>
+	public class DeviceManager : IDeviceManager, IDisposable
+	{
+		#region [ **** FIELDS **** ]
+
+		private CZKEMClass _ZkDevice;
+		private bool _IsTFTMachine;
+		private readonly IDevice _Device;
+		private readonly ILogger _CsvLogger;
+		private bool disposedValue;
+
+		#endregion
+
+		#region [ **** CONSTRUCTORS **** ]
+
+		/// <summary>
+		/// Initializes a new instance of the <see cref="DeviceManager"/> class.
+		/// </summary>
+		/// <param name="device">The device.</param>
+		public DeviceManager(IDevice device, ILogger csvLog)
+		{
+			_Device = device;
+			_CsvLogger = csvLog;
+		}
+
+		#endregion
+
+		#region [ **** METHODS **** ]
+
+		/// <summary>
+		/// The Connect.
+		/// </summary>
+		public void Connect()
+		{
+			_ZkDevice = new CZKEMClass();
+			_Device.Connection.Connect(_ZkDevice, _Device.Port, _Device.Number);
+			_IsTFTMachine = _ZkDevice.IsTFTMachine(_Device.Number);
+		}
+
+		/// <summary>
+		/// Disconnect.
+		/// </summary>
+		private void Disconnect()
+		{
+			_Device.Connection.Disconnect(_ZkDevice);
+			if (_ZkDevice != null)
+			{
+				_ZkDevice = null;
+			}
+		}
+
+		/// <summary>
+		/// Gets the attendance logs.
+		/// </summary>
+		/// <returns></returns>
+		public List<IAttendanceLog> GetAllAttendanceLogs()
+		{
+			Connect();
+			DateTime downloadTime = DateTime.Now;
+			List<IAttendanceLog> attLogs = new List<IAttendanceLog>();
+
+			try
+			{
+				if (!_ZkDevice.EnableDevice(_Device.Number, false))
+				{
+					throw new DeviceConnectionException(10005, "Unable to disable the device");
+				}
+
+				int count = GetAttLogCount();
+
+				if (count == 0)
+				{
+					return attLogs;
+				}
+
+				if (!_ZkDevice.ReadAllGLogData(_Device.Number))
+				{
+					throw new DeviceDataException(10076, "Unable to retrieve attendance logs.");
+				}
+
+				int enrollNumber = -1;
+				string enrollNumStr = "";
+				int verifyMode = -1;
+				int inOutMode = -1;
+				int year = -1;
+				int month = -1;
+				int day = -1;
+				int hour = -1;
+				int minute = -1;
+				int second = -1;
+				int workCode = -1;
+				int reserved = -1;
+
+				if (_IsTFTMachine)
+				{
+					while (_ZkDevice.SSR_GetGeneralLogData(_Device.Number, out enrollNumStr,
+						out verifyMode, out inOutMode, out year, out month, out day, out hour, out minute,
+						out second, ref workCode))
+					{
+						if(!int.TryParse(enrollNumStr, out enrollNumber))
+						{
+							throw new Exception("Unable to parse user ID");
+						}
+						
+						AttendanceLog attLog = new AttendanceLog(enrollNumber, (byte)inOutMode,
+							year, month, day, hour, minute, second, downloadTime);
+						attLogs.Add(attLog);
+						_CsvLogger.Info("{0},{1}",_Device.ID, attLog.ToCsvString());
+					}
+				}				
+				else
+				{
+					while (_ZkDevice.GetGeneralExtLogData(_Device.Number, ref enrollNumber,
+						ref verifyMode, ref inOutMode, ref year, ref month, ref day, ref hour, ref minute,
+						ref second, ref workCode, ref reserved))
+					{
+						AttendanceLog attLog = new AttendanceLog(enrollNumber, (byte)inOutMode,
+							year, month, day, hour, minute, second, downloadTime);
+						attLogs.Add(attLog);
+						_CsvLogger.Info("{0},{1}", _Device.ID, attLog.ToCsvString());
+					}
+				}
+
+				if (!_ZkDevice.ClearGLog(_Device.Number))
+				{
+					throw new DeviceDataException(10077, "Unable delete attendance logs");
+				}
+			}
+			finally
+			{
+				try
+				{
+					_ZkDevice.EnableDevice(_Device.Number, true);
+				}
+				catch { }
+			}
+
+			Disconnect();
+			return attLogs;
+		}
+
+		/// <summary>
+		/// Gets the att log count.
+		/// </summary>
+		/// <returns></returns>
+		/// <exception cref="Exceptions.DeviceConnectionException"></exception>
+		private int GetAttLogCount()
+		{
+			int count = -1;
+			if (!_ZkDevice.GetDeviceStatus(_Device.Number, 6, ref count))
+			{
+				throw new DeviceConnectionException(10074, "Unable to retrieve attendance log count.");
+			}
+
+			return count;
+		}
+
+		/// <summary>
+		/// Synchronizes the time.
+		/// </summary>
+		/// <param name="newDateTime">The new date time.</param>
+		/// <exception cref="Exceptions.DeviceConnectionException">
+		/// </exception>
+		public void SynchronizeTime(DateTime newDateTime)
+		{
+			if (newDateTime.Year < 2000)
+			{
+				throw new DeviceDataException(10122, "Incorrect date. Date must be after year 2000");
+			}
+
+			Connect();
+
+			if (!_ZkDevice.SetDeviceTime2(_Device.Number, newDateTime.Year,
+				newDateTime.Month, newDateTime.Day, newDateTime.Hour, newDateTime.Minute, newDateTime.Second))
+			{
+				throw new DeviceConnectionException(10010, "Unable update date format.");
+			}
+
+			_ZkDevice.RefreshData(_Device.Number);
+
+			Disconnect();
+		}
+
+		/// <summary>
+		/// Writes the CSV header to attendance log backup csv.
+		/// </summary>
+		private void WriteCsvHeaderToBackup()
+		{
+			FileTarget tg = null;
+
+			try
+			{
+				tg = LogManager.Configuration.FindTargetByName("AttendaceLogBackup") as FileTarget;
+			}
+			catch
+			{
+				return;
+			}
+			
+			if (tg == null)
+			{
+				return;
+			}
+
+			LogEventInfo le = new LogEventInfo() { TimeStamp = DateTime.Now };
+
+			if (!File.Exists(tg.FileName.Render(le)))
+			{
+				_CsvLogger.Info("DeviceID,UserID,AttendanceTime,TACode,DownloadTime");
+			}
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			if (!disposedValue)
+			{
+				if (disposing)
+				{
+					Disconnect();
+				}
+
+				disposedValue = true;
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+		}
+
+		#endregion
+	}
+}
