@@ -70,7 +70,7 @@ namespace TimeClockService
 			Tuple<string, string> appIdTuple = lst.FirstOrDefault(x => x.Item1 == "ApplicationId");
 			bool isDemo = (appIdTuple == null);
 			Schedule.SynchronizeServer server = Schedule.SynchronizeServer.Local;
-			if (!Enum.TryParse<Schedule.SynchronizeServer>(lst.FirstOrDefault(x => x.Item1 == "SynchronizeTimeWith")?.Item2, out server))
+			if (!Enum.TryParse<Schedule.SynchronizeServer>(lst.FirstOrDefault(x => x.Item1 == "SynchronizeTimeWith")?.Item2?.Replace(" Server", ""), out server))
 			{
 				server = Schedule.SynchronizeServer.Local;
 			}

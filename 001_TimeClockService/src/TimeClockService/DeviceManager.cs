@@ -91,6 +91,8 @@ namespace TimeClockService
 					throw new DeviceDataException(10076, "Unable to retrieve attendance logs.");
 				}
 
+				WriteCsvHeaderToBackup();
+
 				int enrollNumber = -1;
 				string enrollNumStr = "";
 				int verifyMode = -1;
@@ -187,6 +189,111 @@ namespace TimeClockService
 				newDateTime.Month, newDateTime.Day, newDateTime.Hour, newDateTime.Minute, newDateTime.Second))
 			{
 				throw new DeviceConnectionException(10010, "Unable update date format.");
+			}
+
+			_ZkDevice.RefreshData(_Device.Number);
+
+			Disconnect();
+		}
+
+		/// <summary>
+		/// Reads the users enrolled on the device, with their fingerprint templates.
+		/// </summary>
+		/// <returns></returns>
+		public List<IDeviceUser> GetAllUsers()
+		{
+			Connect();
+			DateTime downloadTime = DateTime.Now;
+			List<IDeviceUser> users = new List<IDeviceUser>();
+
+			try
+			{
+				if (!_ZkDevice.EnableDevice(_Device.Number, false))
+				{
+					throw new DeviceConnectionException(10005, "Unable to disable the device");
+				}
+
+				if (!_ZkDevice.ReadAllUserID(_Device.Number))
+				{
+					throw new DeviceDataException(10078, "Unable to retrieve users.");
+				}
+
+				int enrollNumber = -1;
+				string enrollNumStr = "";
+				string name = "";
+				string password = "";
+				int privilege = -1;
+				bool enabled = false;
+
+				if (_IsTFTMachine)
+				{
+					while (_ZkDevice.SSR_GetAllUserInfo(_Device.Number, out enrollNumStr, out name, out password, out privilege, out enabled))
+					{
+						users.Add(MakeUser(enrollNumStr, name, privilege, downloadTime));
+					}
+				}
+				else
+				{
+					while (_ZkDevice.GetAllUserInfo(_Device.Number, ref enrollNumber, ref name, ref password, ref privilege, ref enabled))
+					{
+						users.Add(MakeUser(enrollNumber.ToString(), name, privilege, downloadTime));
+					}
+				}
+			}
+			finally
+			{
+				try
+				{
+					_ZkDevice.EnableDevice(_Device.Number, true);
+				}
+				catch { }
+			}
+
+			Disconnect();
+			return users;
+		}
+
+		/// <summary>
+		/// Makes a user, reading the templates of its ten fingers.
+		/// </summary>
+		private DeviceUser MakeUser(string enrollNumber, string name, int privilege, DateTime downloadTime)
+		{
+			List<string> templates = new List<string>();
+			for (int finger = 0; finger < 10; finger++)
+			{
+				int flag, length;
+				string template;
+				if (_ZkDevice.GetUserTmpExStr(_Device.Number, enrollNumber, finger, out flag, out template, out length))
+				{
+					templates.Add(template);
+				}
+			}
+
+			return new DeviceUser()
+			{
+				UserID = long.Parse(enrollNumber),
+				UserName = name,
+				Privilege = privilege,
+				HandTemplate = templates.Count == 0 ? null : string.Join(";", templates),
+				DownloadTime = downloadTime
+			};
+		}
+
+		/// <summary>
+		/// Deletes a user and all its enrolled data from the device.
+		/// </summary>
+		/// <param name="userID">The user ID.</param>
+		public void DeleteUser(long userID)
+		{
+			Connect();
+
+			bool deleted = _IsTFTMachine
+				? _ZkDevice.SSR_DeleteEnrollData(_Device.Number, userID.ToString(), 12)
+				: _ZkDevice.DeleteEnrollData(_Device.Number, (int)userID, _Device.Number, 12);
+
+			if (!deleted)
+			{
+				throw new DeviceDataException(10079, "Unable to delete user.");
 			}
 
 			_ZkDevice.RefreshData(_Device.Number);

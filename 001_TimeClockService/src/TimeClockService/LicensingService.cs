@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 using SeltaLin.Messages;
 using System.ServiceModel;
-using TimeClockService.LicenseServiceReference;
+using TimeClockServiceManager.ServiceLicenseKey;
 using System.ServiceModel.Channels;
 using TimeClockServiceManager.Services;
 
@@ -65,6 +67,51 @@ namespace TimeClockService
 				responseMessage = ex.Message;
 				return false;
 			}
+		}
+
+		public Task<bool> CheckKeyAsync(string encodedAppId)
+		{
+			return Task.Run(() =>
+			{
+				bool isResponseValid = false;
+				string responseMessage;
+				return CheckKey(encodedAppId, ref isResponseValid, out responseMessage);
+			});
+		}
+
+		/// <summary>
+		/// Asks the licence server for the activation code of a key on this machine; null when the
+		/// server refuses it. Throws when the server cannot be reached.
+		/// </summary>
+		public Task<string> ActivationKeyAsync(string key)
+		{
+			return Task.Run(() =>
+			{
+				GetToken();
+
+				TimeClockServiceManager.Protector.Crypto crypt = new TimeClockServiceManager.Protector.Crypto();
+
+				KeyRequest req = PrepareRequest<KeyRequest>(new KeyRequest());
+				req.Criteria = new LicenseKeyCriteria() { Key = key, HardwareId = crypt.EncryptString(HelperHardwareId.GetHardwareId()) };
+				req.Action = "ActivationKey";
+
+				KeyResponse resp = _Client.GetLicenseKey(req);
+
+				if (!Correlate(req, resp) || resp.Acknowledge != AcknowledgeType.Success)
+				{
+					return null;
+				}
+
+				return resp.ActivationCode;
+			});
+		}
+
+		/// <summary>
+		/// The check that needs no network: the fourth block of a key is four letters or digits.
+		/// </summary>
+		public bool CheckKeyLocal(string fourthBlockKey)
+		{
+			return fourthBlockKey != null && fourthBlockKey.Length == 4 && fourthBlockKey.All(char.IsLetterOrDigit);
 		}
 
 		/// <summary>
