@@ -78,7 +78,7 @@ namespace TimeClockServiceManager.Data
 
         /// <summary>
         /// Any failure, including a missing database, gives DatabaseError. A revision below
-        /// CURRENT_VERSION gives DatabaseNeedUpdate; anything else gives DatabaseOutOfDate.
+        /// CURRENT_VERSION gives OldVersion; anything else gives CurrentVersion.
         /// </summary>
         public DatabaseState IsOldVersion()
         {
@@ -91,8 +91,8 @@ namespace TimeClockServiceManager.Data
                     // they are absent, so this check writes to the database.
                     connection.ChangeDatabase(DATABASE_NAME);
                     return GetRevisionOfDatabaseVersion(connection) < CURRENT_VERSION 
-                        ? DatabaseState.DatabaseNeedUpdate 
-                        : DatabaseState.DatabaseOutOfDate;
+                        ? DatabaseState.OldVersion 
+                        : DatabaseState.CurrentVersion;
                 }
                 catch {
                     return DatabaseState.DatabaseError;

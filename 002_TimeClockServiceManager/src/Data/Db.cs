@@ -51,7 +51,7 @@ namespace TimeClockServiceManager.Data
         /// Collects rows from every result set into one list, so all sets must fit the same make
         /// function.
         /// </summary>
-        public List<T> ReadList<T>(string sql, Func<IDataReader, T> make, object[] parms = null)
+        public List<T> ReadList<T>(string sql, Func<IDataReader, T> make, params object[] parms)
         {
             using (var connection = new SqlConnection(_ConnectionString))
             using (var command = new SqlCommand())
@@ -144,7 +144,7 @@ namespace TimeClockServiceManager.Data
             }
         }
 
-        public void Insert(string sql, object[] parms)
+        public void Insert(string sql, params object[] parms)
         {
             using (var connection = new SqlConnection(_ConnectionString))
             using (var command = new SqlCommand())

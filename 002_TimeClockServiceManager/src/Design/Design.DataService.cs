@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TimeClockServiceManager.Model;
+using ApplicationId = TimeClockServiceManager.Model.ApplicationId;
 
 namespace TimeClockServiceManager.Design
 {

@@ -2,7 +2,8 @@ using System;
 using System.ComponentModel;
 using System.Windows.Automation;
 using GalaSoft.MvvmLight;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
+using TimeClockService.Exceptions;
 
 namespace TimeClockServiceManager.Model
 {

@@ -7,6 +7,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using TimeClockServiceManager.Model;
+using ApplicationId = TimeClockServiceManager.Model.ApplicationId;
 using TimeClockServiceManager.Properties;
 using TimeClockServiceManager.Services;
 

@@ -1,11 +1,12 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using NLog;
 using TimeClockServiceManager.Design;
 using TimeClockServiceManager.Model;
 using TimeClockServiceManager.Services;
+using TimeClockService;
 using WinserviceLauncher;
 
 namespace TimeClockServiceManager.ViewModel

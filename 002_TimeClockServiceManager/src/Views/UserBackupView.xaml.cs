@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 
 using Telerik.Windows;
-using Telerik.Windows.Input;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
