@@ -203,7 +203,9 @@ namespace TimeClockService
 		public List<IDeviceUser> GetAllUsers()
 		{
 			Connect();
-			DateTime downloadTime = DateTime.Now;
+			// Whole seconds: the manager reads a backup's time to the second and deletes it by that time.
+			DateTime now = DateTime.Now;
+			DateTime downloadTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second);
 			List<IDeviceUser> users = new List<IDeviceUser>();
 
 			try
