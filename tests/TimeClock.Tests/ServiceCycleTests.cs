@@ -9,6 +9,7 @@ using Manager::TimeClockServiceManager.Model;
 using TimeClockService;
 using TimeClockService.Data;
 using Xunit;
+using ApplicationId = Manager::TimeClockServiceManager.Model.ApplicationId;
 
 namespace TimeClock.Tests
 {
@@ -47,6 +48,26 @@ namespace TimeClock.Tests
         }
 
         [Fact]
+        public void ALicenceThatTheServerNeverConfirmedDownloadsNothing()
+        {
+            var device = AddDevice(StandInDevices.TcpIp("licensed", false, new[] { "attlog.txt", "41,1,0,2025-06-03 08:00:00,0" }));
+            _DataService.AddApplicationIdAsync(new ApplicationId { Key = "AB12-CD34-EF56-GH78-IJ90", ActivationCode = "code" }).Wait();
+            _DataService.SetRequest().Wait();
+            try
+            {
+                Assert.False(new DataManager(_Database.ConnectionString).GetSchedule().IsDemo);
+
+                RunCycle();
+
+                Assert.Single(StandInDevices.Read(device, "attlog.txt"));
+            }
+            finally
+            {
+                Execute("DELETE FROM Settings WHERE VariableName = @Name", ("@Name", "ApplicationId"));
+            }
+        }
+
+        [Fact]
         public void SetsTheDevicesClockFromTheDatabaseServer()
         {
             var device = AddDevice(StandInDevices.TcpIp("sync", true));
@@ -72,19 +93,27 @@ namespace TimeClock.Tests
         public void DeletesTheUsersListedForDeletion()
         {
             var device = AddDevice(StandInDevices.TcpIp("delete", false, new[] { "users.txt", "61,Ann,,0,True", "62,Bob,,0,True" }));
-            using (var connection = new SqlConnection(_Database.ConnectionString))
-            using (var command = new SqlCommand("INSERT INTO UsersToDelete (DeviceID, UserID) VALUES (@DeviceID, @UserID)", connection))
-            {
-                command.Parameters.AddWithValue("@DeviceID", device.ID);
-                command.Parameters.AddWithValue("@UserID", 62L);
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            Execute("INSERT INTO UsersToDelete (DeviceID, UserID) VALUES (@DeviceID, @UserID)", ("@DeviceID", device.ID), ("@UserID", 62L));
 
             RunCycle();
 
             Assert.Equal(new[] { "61,Ann,,0,True" }, StandInDevices.Read(device, "users.txt"));
             Assert.Empty(new DataManager(_Database.ConnectionString).GetUsersToDelete(device.ID));
+        }
+
+        private void Execute(string sql, params (string Name, object Value)[] parameters)
+        {
+            using (var connection = new SqlConnection(_Database.ConnectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                foreach (var (name, value) in parameters)
+                {
+                    command.Parameters.AddWithValue(name, value);
+                }
+
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
         }
 
         private Device AddDevice(Device device)
