@@ -31,6 +31,7 @@ namespace TimeClock.Tests
         public void TrialDownloadsLogsIntoTheDatabaseOnlyAfterADownloadRequest()
         {
             var device = AddDevice(StandInDevices.TcpIp("trial", false, new[] { "attlog.txt", "31,1,0,2025-06-02 08:00:00,0", "32,1,1,2025-06-02 17:00:00,0" }));
+            var serial = AddDevice(StandInDevices.Serial(7, new[] { "attlog.txt", "33,1,0,2025-06-02 09:00:00,0" }));
             var dataManager = new DataManager(_Database.ConnectionString);
             Assert.True(dataManager.GetSchedule().IsDemo);
 
@@ -43,8 +44,9 @@ namespace TimeClock.Tests
             RunCycle();
 
             Assert.Empty(StandInDevices.Read(device, "attlog.txt"));
-            var logs = _DataService.GetAttendancesLogAsync(new DateTime(2025, 6, 2), new DateTime(2025, 6, 2)).Result.Where(l => l.Device.ID == device.ID);
-            Assert.Equal(new[] { "31 0", "32 1" }, logs.Select(l => l.DeviceUserId + " " + l.TACode));
+            Assert.Empty(StandInDevices.Read(serial, "attlog.txt"));
+            var logs = _DataService.GetAttendancesLogAsync(new DateTime(2025, 6, 2), new DateTime(2025, 6, 2)).Result.Where(l => l.Device.ID >= device.ID);
+            Assert.Equal(new[] { $"{device.ID} 31 0", $"{serial.ID} 33 0", $"{device.ID} 32 1" }, logs.Select(l => $"{l.Device.ID} {l.DeviceUserId} {l.TACode}"));
         }
 
         [Fact]
@@ -119,8 +121,13 @@ namespace TimeClock.Tests
         private Device AddDevice(Device device)
         {
             device.ID = _DataService.GetNextDeviceIdAsync().Result;
-            var host = ((TcpIpConnection)device.Connection).IpOrHost;
-            _DataService.AddDeviceAsync(new DeviceModel(host, host, device.Port, device.Number) { ID = device.ID, Active = true, Timeout = 6, TimeZoneId = device.TimeZoneId }).Wait();
+            var model = device.Connection is TcpIpConnection tcpIp
+                ? new DeviceModel(device.Name, tcpIp.IpOrHost, device.Port, device.Number) { Timeout = 6 }
+                : new DeviceModel(device.Name, "COM" + device.Port, BaudRate.BR9600, device.Number) { Timeout = 30 };
+            model.ID = device.ID;
+            model.Active = true;
+            model.TimeZoneId = device.TimeZoneId;
+            _DataService.AddDeviceAsync(model).Wait();
             return device;
         }
 

@@ -22,7 +22,22 @@ namespace TimeClock.Tests
         /// </summary>
         public static Device TcpIp(string host, bool tft, params string[][] files)
         {
-            string folder = Path.Combine(Root, host + "_4370");
+            Create(host + "_4370", tft, files);
+            return new Device(host, new TcpIpConnection { IpOrHost = host }, 4370, 1) { ID = 1, TimeZoneId = "UTC" };
+        }
+
+        /// <summary>
+        /// A serial device on COM port number comPort.
+        /// </summary>
+        public static Device Serial(ushort comPort, params string[][] files)
+        {
+            Create("COM" + comPort, false, files);
+            return new Device("COM" + comPort, new SerialConnection { BaudRate = SerialConnection.BaudRates.BR9600 }, comPort, 1) { ID = 1, TimeZoneId = "UTC" };
+        }
+
+        private static void Create(string name, bool tft, string[][] files)
+        {
+            string folder = Path.Combine(Root, name);
             Directory.CreateDirectory(folder);
             if (tft)
             {
@@ -33,13 +48,12 @@ namespace TimeClock.Tests
             {
                 File.WriteAllLines(Path.Combine(folder, file[0]), file.Skip(1));
             }
-
-            return new Device(host, new TcpIpConnection { IpOrHost = host }, 4370, 1) { ID = 1, TimeZoneId = "UTC" };
         }
 
         public static string[] Read(Device device, string file)
         {
-            string path = Path.Combine(Root, ((TcpIpConnection)device.Connection).IpOrHost + "_4370", file);
+            string name = device.Connection is TcpIpConnection tcpIp ? tcpIp.IpOrHost + "_4370" : "COM" + device.Port;
+            string path = Path.Combine(Root, name, file);
             return File.Exists(path) ? File.ReadAllLines(path) : new string[0];
         }
     }
