@@ -354,11 +354,6 @@ public sealed class Engine : IDisposable
                 type = ColumnType.BigInt;
             }
 
-            if (declared[i] is "REAL" && type == ColumnType.NVarChar)
-            {
-                type = ColumnType.Float;
-            }
-
             var plp = type == ColumnType.NVarChar && values.Any(v => Convert.ToString(v, CultureInfo.InvariantCulture).Length > 4000);
             columns.Add(new Column(reader.GetName(i), type, plp));
         }
@@ -482,7 +477,7 @@ public sealed class Engine : IDisposable
                 continue;
             }
 
-            if ((token.Upper == "DBO" || token.Kind == Kind.Quoted && token.Upper == "DBO") && next(1) == ".")
+            if (token.Upper == "DBO" && next(1) == ".")
             {
                 i++;
                 continue;

@@ -256,7 +256,6 @@ public sealed class Session : IResultSink
 /// </summary>
 public sealed class RpcReader
 {
-    private static readonly DateTime _SqlEpoch = new DateTime(1900, 1, 1);
     private readonly byte[] _Data;
     private int _At;
 
@@ -368,8 +367,8 @@ public sealed class RpcReader
         }
 
         var time = value.Length == 4
-            ? _SqlEpoch.AddDays(BinaryPrimitives.ReadUInt16LittleEndian(value)).AddMinutes(BinaryPrimitives.ReadUInt16LittleEndian(value.AsSpan(2)))
-            : _SqlEpoch.AddDays(BinaryPrimitives.ReadInt32LittleEndian(value))
+            ? TdsWriter.SqlEpoch.AddDays(BinaryPrimitives.ReadUInt16LittleEndian(value)).AddMinutes(BinaryPrimitives.ReadUInt16LittleEndian(value.AsSpan(2)))
+            : TdsWriter.SqlEpoch.AddDays(BinaryPrimitives.ReadInt32LittleEndian(value))
                 .AddMilliseconds(Math.Round(BinaryPrimitives.ReadUInt32LittleEndian(value.AsSpan(4)) * 10 / 3.0));
         return Engine.Text(time);
     }

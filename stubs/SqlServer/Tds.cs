@@ -18,7 +18,8 @@ public sealed class TdsWriter
 {
     // Latin1_General, case-insensitive (LCID 1033): the collation announced at login and on strings.
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
-    private static readonly DateTime _SqlEpoch = new DateTime(1900, 1, 1);
+    // Day 0 of DATETIME values.
+    internal static readonly DateTime SqlEpoch = new DateTime(1900, 1, 1);
 
     private readonly MemoryStream _Buffer = new MemoryStream();
 
@@ -152,7 +153,7 @@ public sealed class TdsWriter
             case ColumnType.DateTime:
                 var time = ToDateTime(value);
                 Byte(8);
-                Int((time.Date - _SqlEpoch).Days);
+                Int((time.Date - SqlEpoch).Days);
                 Int((int)Math.Round(time.TimeOfDay.TotalMilliseconds * 0.3));
                 break;
             case ColumnType.Date:
