@@ -450,6 +450,7 @@ namespace TimeClockServiceManager.ViewModel
             {
                 Host_ComPortLabel = "IP or Host:";
                 Port_BaudRateLabel = "Port:";
+                DeviceNumber_Password_Label = "Password:";
 
                 VisibleComboBox = Visibility.Collapsed;
                 VisibleNumericUpDown = Visibility.Visible;
@@ -460,6 +461,7 @@ namespace TimeClockServiceManager.ViewModel
                 SelectedComPort = Device.ComPort;
                 Host_ComPortLabel = "COM Port:";
                 Port_BaudRateLabel = "Baud Rate:";
+                DeviceNumber_Password_Label = "Device Number:";
 
                 VisibleComboBox = Visibility.Visible;
                 VisibleNumericUpDown = Visibility.Collapsed;
