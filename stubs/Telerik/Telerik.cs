@@ -1,6 +1,7 @@
 // Stand-in for Telerik UI for WPF, which no package registry serves. It is not Telerik's library:
 // it holds only the types and members the manager names, built plainly over WPF's own controls.
-// RadGridView is a DataGrid whose GridViewDataColumns can filter rows by text (FilterText).
+// RadGridView is a DataGrid whose GridViewDataColumns can filter rows by text (FilterText), typed
+// into a text box under each column's header.
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -96,6 +97,7 @@ namespace Telerik.Windows.Controls
         public RadGridView()
         {
             AutoGenerateColumns = false;
+            CanUserAddRows = false;
             FilterDescriptors = new FilterDescriptorCollection(Refilter);
         }
 
@@ -123,19 +125,32 @@ namespace Telerik.Windows.Controls
 
     public class GridViewColumn : DataGridTextColumn
     {
-        private string _FilterText;
+        public static readonly DependencyProperty FilterTextProperty = DependencyProperty.Register(
+            "FilterText", typeof(string), typeof(GridViewColumn),
+            new PropertyMetadata((column, e) => (((GridViewColumn)column).DataGridOwner as RadGridView)?.FilterChanged()));
+
+        /// <summary>
+        /// The header shows its text above a text box that sets FilterText.
+        /// </summary>
+        public GridViewColumn()
+        {
+            var title = new FrameworkElementFactory(typeof(TextBlock));
+            title.SetBinding(TextBlock.TextProperty, new Binding());
+            var filter = new FrameworkElementFactory(typeof(TextBox));
+            filter.SetBinding(TextBox.TextProperty, new Binding("FilterText") { Source = this, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            var header = new FrameworkElementFactory(typeof(StackPanel));
+            header.AppendChild(title);
+            header.AppendChild(filter);
+            HeaderTemplate = new DataTemplate { VisualTree = header };
+        }
 
         /// <summary>
         /// Rows whose value in this column does not contain the text are hidden.
         /// </summary>
         public string FilterText
         {
-            get { return _FilterText; }
-            set
-            {
-                _FilterText = value;
-                (DataGridOwner as RadGridView)?.FilterChanged();
-            }
+            get { return (string)GetValue(FilterTextProperty); }
+            set { SetValue(FilterTextProperty, value); }
         }
 
         public void ClearFilters()
