@@ -9,6 +9,7 @@
 //   users.txt      users, a line each: UserID,Name,Password,Privilege,Enabled
 //   templates.txt  fingerprint templates, a line each: UserID,FingerIndex,Template
 //   clock.txt      the device's clock as last set: yyyy-MM-dd HH:mm:ss
+//   connected      present while a connection to the device is open
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,6 +38,11 @@ namespace zkemkeeper
 
 		public void Disconnect()
 		{
+			if (_Folder != null)
+			{
+				File.Delete(Path.Combine(_Folder, "connected"));
+			}
+
 			_Folder = null;
 		}
 
@@ -181,7 +187,7 @@ namespace zkemkeeper
 			string root = Environment.GetEnvironmentVariable("ZKEM_DEVICES");
 			string folder = string.IsNullOrEmpty(root) ? null : Path.Combine(root, deviceName);
 			_Folder = folder != null && Directory.Exists(folder) ? folder : null;
-			return _Folder != null;
+			return Save("connected", new List<string> { "open" });
 		}
 
 		private List<string> Lines(string file)

@@ -112,6 +112,21 @@ namespace TimeClock.Tests
         }
 
         [Fact]
+        public void ClosesTheConnectionWhenNothingIsDownloadedOrAStepFails()
+        {
+            Device device = StandInDevices.TcpIp("close", true, new[] { "attlog.txt" });
+
+            using (var manager = new DeviceManager(device, _CsvLogger))
+            {
+                Assert.Empty(manager.GetAllAttendanceLogs());
+                Assert.Empty(StandInDevices.Read(device, "connected"));
+
+                Assert.Throws<DeviceDataException>(() => manager.DeleteUser(9));
+                Assert.Empty(StandInDevices.Read(device, "connected"));
+            }
+        }
+
+        [Fact]
         public void ADeviceThatDoesNotAnswerDoesNotConnect()
         {
             var device = new Device("absent", new TcpIpConnection { IpOrHost = "absent" }, 4370, 1);

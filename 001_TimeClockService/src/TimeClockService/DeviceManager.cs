@@ -148,9 +148,10 @@ namespace TimeClockService
 					_ZkDevice.EnableDevice(_Device.Number, true);
 				}
 				catch { }
+
+				Disconnect();
 			}
 
-			Disconnect();
 			return attLogs;
 		}
 
@@ -185,15 +186,20 @@ namespace TimeClockService
 
 			Connect();
 
-			if (!_ZkDevice.SetDeviceTime2(_Device.Number, newDateTime.Year,
-				newDateTime.Month, newDateTime.Day, newDateTime.Hour, newDateTime.Minute, newDateTime.Second))
+			try
 			{
-				throw new DeviceConnectionException(10010, "Unable update date format.");
+				if (!_ZkDevice.SetDeviceTime2(_Device.Number, newDateTime.Year,
+					newDateTime.Month, newDateTime.Day, newDateTime.Hour, newDateTime.Minute, newDateTime.Second))
+				{
+					throw new DeviceConnectionException(10010, "Unable update date format.");
+				}
+
+				_ZkDevice.RefreshData(_Device.Number);
 			}
-
-			_ZkDevice.RefreshData(_Device.Number);
-
-			Disconnect();
+			finally
+			{
+				Disconnect();
+			}
 		}
 
 		/// <summary>
@@ -249,9 +255,10 @@ namespace TimeClockService
 					_ZkDevice.EnableDevice(_Device.Number, true);
 				}
 				catch { }
+
+				Disconnect();
 			}
 
-			Disconnect();
 			return users;
 		}
 
@@ -289,18 +296,23 @@ namespace TimeClockService
 		{
 			Connect();
 
-			bool deleted = _IsTFTMachine
-				? _ZkDevice.SSR_DeleteEnrollData(_Device.Number, userID.ToString(), 12)
-				: _ZkDevice.DeleteEnrollData(_Device.Number, (int)userID, _Device.Number, 12);
-
-			if (!deleted)
+			try
 			{
-				throw new DeviceDataException(10079, "Unable to delete user.");
+				bool deleted = _IsTFTMachine
+					? _ZkDevice.SSR_DeleteEnrollData(_Device.Number, userID.ToString(), 12)
+					: _ZkDevice.DeleteEnrollData(_Device.Number, (int)userID, _Device.Number, 12);
+
+				if (!deleted)
+				{
+					throw new DeviceDataException(10079, "Unable to delete user.");
+				}
+
+				_ZkDevice.RefreshData(_Device.Number);
 			}
-
-			_ZkDevice.RefreshData(_Device.Number);
-
-			Disconnect();
+			finally
+			{
+				Disconnect();
+			}
 		}
 
 		/// <summary>
