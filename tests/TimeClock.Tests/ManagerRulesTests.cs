@@ -8,6 +8,9 @@ using Manager::TimeClockServiceManager.CSV;
 using Manager::TimeClockServiceManager.Data;
 using Manager::TimeClockServiceManager.Model;
 using Manager::TimeClockServiceManager.Protector;
+using Manager::TimeClockServiceManager.Services;
+using Manager::TimeClockServiceManager.ViewModel;
+using Moq;
 using Xunit;
 using ApplicationId = Manager::TimeClockServiceManager.Model.ApplicationId;
 using ManagerSettings = Manager::TimeClockServiceManager.Properties.Settings;
@@ -85,6 +88,17 @@ namespace TimeClock.Tests
             Assert.Equal("ErrorLog", names[0]);
             Assert.Equal(new[] { "ErrorLog_2026-12-01", "ErrorLog_2026-12-02" }, names.Skip(1).OrderBy(n => n));
             Assert.Equal("ErrorLog.log", service.LoadCurrentErrorLog(names[0]));
+        }
+
+        [Fact]
+        public void TheErrorLogScreenOpensBeforeTheServiceHasMadeItsLogFolder()
+        {
+            ManagerSettings.Default.PathErrorLog = Path.Combine(Path.GetTempPath(), "timeclock-logs-" + Guid.NewGuid().ToString("N"));
+            var dialog = new Mock<IDialogService>();
+
+            new ErrorLogViewModel(new DataService(), dialog.Object, null, NLog.LogManager.GetLogger("test"));
+
+            dialog.Verify(d => d.ShowError(It.IsAny<string>(), MessegesApp.UnableRetrieveErrorLog));
         }
     }
 }

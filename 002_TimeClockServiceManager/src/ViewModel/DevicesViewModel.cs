@@ -81,10 +81,9 @@ namespace TimeClockServiceManager.ViewModel
                     }
                     catch(Exception e)
                     {
-                        _Logger.Error(MessegesApp.UnableDeleteDevice);
+                        _Logger.Error(e, MessegesApp.UnableDeleteDevice);
 
-                        // An error dialog is shown only for SqlException. Other exceptions are
-                        // logged and shown to the user with nothing at all.
+                        // Other exceptions than SqlException get the generic "see log" text.
                         if (e is SqlException)
                         {
                             // State 31 gets the specific "unable to delete" text, and every other
@@ -94,6 +93,8 @@ namespace TimeClockServiceManager.ViewModel
                             else
                                 _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.SomeErrorOccurredSeeLog);
                         }
+                        else
+                            _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.SomeErrorOccurredSeeLog);
                     }
                     finally
                     {
@@ -163,12 +164,16 @@ namespace TimeClockServiceManager.ViewModel
             _NavigationService = navigationService;
 
             // LoadData is async void and starts before the message handlers below are registered.
-            // Devices stays null until it completes, so an early AddDevice message would throw.
+            // Devices stays null until it completes, so an AddDevice message that comes while the
+            // list is still loading, or after it failed to load, loads the list again.
             LoadData();
 
             Messenger.Default.Register<DeviceModel>(this, MessegesToken.AddDevice, (dm) =>
             {
-                Devices.Add(dm);
+                if (Devices == null)
+                    LoadData();
+                else
+                    Devices.Add(dm);
             });
 
             Messenger.Default.Register<DeviceModel>(this, MessegesToken.UpdateDevice, (dm) =>

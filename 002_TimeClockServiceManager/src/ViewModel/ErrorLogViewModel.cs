@@ -179,10 +179,13 @@ namespace TimeClockServiceManager.ViewModel
         void SetWatcher(string path)
         {
             _Watcher = new FileSystemWatcher();
+            // The service makes the folder with its first log; until then it is made here, as a
+            // watcher needs a folder that exists.
+            Directory.CreateDirectory(path);
             _Watcher.Path = path;
             // Only Changed is handled, so the name and directory filters add no behaviour;
             // creation, deletion and renames never reload the list.
-            _Watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
+            _Watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite;
             _Watcher.Filter = "*.log";
             _Watcher.Changed += new FileSystemEventHandler(OnChanged);
             _Watcher.EnableRaisingEvents = true;

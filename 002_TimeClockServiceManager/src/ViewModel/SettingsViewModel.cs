@@ -80,14 +80,14 @@ namespace TimeClockServiceManager.ViewModel
                                                   // Each save catches and reports its own failure, so
                                                   // a failed schedule save still lets the interval
                                                   // save run.
-                                                  await SaveSynchronizationTime();
-                                                  await SaveDownloadInterval();
+                                                  var isSavedSynchronizationTime = await SaveSynchronizationTime();
+                                                  var isSavedDownloadInterval = await SaveDownloadInterval();
 
-                                                  // The snapshot is taken after both saves even if one
-                                                  // failed, so Save and Cancel then disable and the
-                                                  // tabs unlock with the edited values treated as
-                                                  // saved.
-                                                  CopyInitializeValues();
+                                                  // The snapshot is taken only when both saves
+                                                  // succeeded; after a failure Save and Cancel stay
+                                                  // enabled and the tabs stay locked.
+                                                  if (isSavedSynchronizationTime && isSavedDownloadInterval)
+                                                      CopyInitializeValues();
                                               }
                                               finally
                                               {
@@ -140,7 +140,7 @@ namespace TimeClockServiceManager.ViewModel
         /// Builds the weekly schedule from the day flags in Monday to Sunday order; with no day
         /// ticked an empty array is sent.
         /// </summary>
-        private async Task SaveSynchronizationTime()
+        private async Task<bool> SaveSynchronizationTime()
         {
             try
             {
@@ -174,11 +174,13 @@ namespace TimeClockServiceManager.ViewModel
                 item.SynchronizationDayOfWeek = listDayOfWeek.ToArray();
 
                 await _DataService.UpdateSynchronizationDataAsync(item);
+                return true;
             }
             catch (Exception)
             {
                 _Logger.Error(MessegesApp.ErrorOccuredSaveSynchronizationTime);
                 _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.ErrorOccuredSaveSynchronizationTime);
+                return false;
             }
         }
 
@@ -186,16 +188,18 @@ namespace TimeClockServiceManager.ViewModel
         /// DownloadInterval.Value throws when the interval is empty; that exception is caught below
         /// and reported as a save failure.
         /// </summary>
-        private async Task SaveDownloadInterval()
+        private async Task<bool> SaveDownloadInterval()
         {
             try
             {
                 await _DataService.UpdateSettingsDownloadIntervalAsync(DownloadInterval.Value);
+                return true;
             }
             catch (Exception)
             {
                 _Logger.Error(MessegesApp.UnableSaveDownloadIntervalDatabase);
                 _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.UnableSaveDownloadIntervalDatabase);
+                return false;
             }
         }
         #endregion Command
@@ -560,8 +564,10 @@ namespace TimeClockServiceManager.ViewModel
                 }
 
                 // Taken after loading so the loaded values count as unchanged and Save and Cancel
-                // start disabled.
+                // start disabled; CanExecute is asked again against the new snapshot, which also
+                // unlocks the tabs and menu.
                 CopyInitializeValues();
+                RaiseCoomandCanExecute();
             }
             finally
             {
