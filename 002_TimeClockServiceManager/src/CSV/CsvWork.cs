@@ -59,9 +59,9 @@ namespace TimeClockServiceManager.CSV
 
                 using (var writer = new CsvWriter())
                 {
-                    // Text is written as ASCII, so characters outside ASCII in names or other
-                    // fields do not keep their value.
-                    writer.WriteCsv(csvFile, dialog.OpenFile(), Encoding.ASCII);
+                    // UTF-8 without a byte order mark: names outside ASCII keep their characters,
+                    // and a file of ASCII text alone is the same as before.
+                    writer.WriteCsv(csvFile, dialog.OpenFile(), new UTF8Encoding(false));
                 }
             }
         }

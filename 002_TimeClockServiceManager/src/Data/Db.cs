@@ -221,7 +221,7 @@ namespace TimeClockServiceManager.Data
                 return;
             }
             var param = command.CreateParameter();
-            param.Direction = ParameterDirection.Output;
+            param.Direction = ParameterDirection.InputOutput;
             param.ParameterName = outputParam.Item1;
             param.Value = outputParam.Item2;
             command.Parameters.Add(param);

@@ -452,7 +452,7 @@ namespace TimeClockServiceManager.Model
             var fileLogPaths = Directory.GetFiles(errorLogPath);
             // Drops the folder path and its separator from each full file name, for example
             // "C:\Logs\error.log" with a folder of "C:\Logs" leaves "error.log".
-            var countCharRemove = errorLogPath.Length + 1; //All name folder error logs plus next character
+            var countCharRemove = errorLogPath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar).Length + 1; //All name folder error logs plus next character
 
             var result = fileLogPaths.Select(n =>
             {

@@ -161,9 +161,9 @@ namespace TimeClockServiceManager.ViewModel
                 return list;
             }
 
-            // With a grid filter active, only backups that are both selected and visible are used;
-            // selected rows hidden by the filter are dropped.
-            if (_FilteredColumns != null && _FilteredColumns.Count() > 0)
+            // Once the grid has been filtered, only backups that are both selected and visible are
+            // used; selected rows hidden by the filter are dropped, even when it hides them all.
+            if (_FilteredColumns != null)
                 list = list.Intersect(_FilteredColumns);
 
             // Checked again because the intersection can be empty even when some rows are
@@ -316,7 +316,7 @@ namespace TimeClockServiceManager.ViewModel
                 if (tmpBackupDate == null)
                     SelectedBackupDate = BackupDates.FirstOrDefault();
                 else
-                    SelectedBackupDate = BackupDates.First(d => d.Date == tmpBackupDate.Date && d.Display == tmpBackupDate.Display);
+                    SelectedBackupDate = BackupDates.FirstOrDefault(d => d.Date == tmpBackupDate.Date && d.Display == tmpBackupDate.Display) ?? BackupDates.FirstOrDefault();
             }
             catch (Exception)
             {
