@@ -83,16 +83,10 @@ namespace TimeClockServiceManager.ViewModel
                     {
                         _Logger.Error(e, MessegesApp.UnableDeleteDevice);
 
-                        // Other exceptions than SqlException get the generic "see log" text.
-                        if (e is SqlException)
-                        {
-                            // State 31 gets the specific "unable to delete" text, and every other
-                            // SQL state gets the generic "see log" text.
-                            if ((e as SqlException).State == 31)
-                                _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.UnableDeleteDevice);
-                            else
-                                _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.SomeErrorOccurredSeeLog);
-                        }
+                        // A SqlException of state 31 gets the specific "unable to delete" text, and
+                        // every other error gets the generic "see log" text.
+                        if ((e as SqlException)?.State == 31)
+                            _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.UnableDeleteDevice);
                         else
                             _DialogService.ShowError(MessegesApp.TimeClockServiceTitle, MessegesApp.SomeErrorOccurredSeeLog);
                     }
